@@ -71,8 +71,12 @@ namespace KNmPaturBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing it. The endpoint values are kept
-            // so InicializaServer can reconnect.
+            // The old channel, usually faulted on a reconnect, is aborted before a new one replaces
+            // it. The endpoint values are kept so InicializaServer can reconnect.
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = new ServiceWrapper<IKNmPaturWCF>(valueA, valueB).Channel;
         }
 

@@ -21,9 +21,8 @@ namespace KNmPaturBD.Tests
         [Fact]
         public void ProgramLoginWithWrongPasswordReturnsOne()
         {
-            using (KNmPatur patur = new KNmPatur())
+            using (KNmPatur patur = server.Open())
             {
-                patur.Set_Appserver("127.0.0.1", server.Port.ToString());
                 object dataOut;
                 string error;
                 Assert.Equal(1, patur.ProgramLogin(new object[] { StandIn.User, "mala" }, out dataOut, out error));
@@ -34,9 +33,8 @@ namespace KNmPaturBD.Tests
         [Fact]
         public void ServerErrorsReachTheCaller()
         {
-            using (KNmPatur patur = new KNmPatur())
+            using (KNmPatur patur = server.Open())
             {
-                patur.Set_Appserver("127.0.0.1", server.Port.ToString());
                 object dataOut;
                 Assert.Contains("ProgramLogin has not been called", Assert.Throws<COMException>(() => patur.Generic(new object[0], out dataOut)).Message);
             }

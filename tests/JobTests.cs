@@ -56,9 +56,8 @@ namespace KNmPaturBD.Tests
         [Fact]
         public void ConnectAndLogIn()
         {
-            using (KNmPatur client = new KNmPatur())
+            using (KNmPatur client = server.Open())
             {
-                client.Set_Appserver("127.0.0.1", server.Port.ToString());
                 object dataOut;
                 string error;
                 Assert.Equal(0, client.ProgramLogin(new object[] { StandIn.User, StandIn.Password }, out dataOut, out error));

@@ -12,7 +12,7 @@ namespace KNmPaturBD
     [ComVisible(true)]
     public interface IKNmPatur
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -38,7 +38,7 @@ namespace KNmPaturBD
     {
         private IKNmPaturWCF com;
         private Object g_data_in, g_data_out;
-        private String g_Txterror, g_valueA, g_valueB;
+        private String g_Txterror, g_server, g_port;
         /// <summary>
         /// This message is shown for timeouts and for most transport failures. It asks the user to
         /// log in again.
@@ -56,7 +56,7 @@ namespace KNmPaturBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // A login result of 1 becomes a COMException carrying the service's error text.
             // ProgramLogin returns 0 on communication or timeout failures, so those never throw
             // here, and the caller goes on to retry on the new channel.
@@ -67,17 +67,17 @@ namespace KNmPaturBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             // The old channel, usually faulted on a reconnect, is aborted before a new one replaces
             // it. The endpoint values are kept so InicializaServer can reconnect.
             if (this.com != null)
             {
                 ((IClientChannel)this.com).Abort();
             }
-            this.com = new ServiceWrapper<IKNmPaturWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IKNmPaturWCF>(server, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

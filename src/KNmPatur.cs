@@ -62,8 +62,7 @@ namespace KNmPaturBD
             // here, and the caller goes on to retry on the new channel.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
-                COMException e = new COMException(g_Txterror);
-                throw (e);
+                throw new COMException(g_Txterror);
             }
         }
 
@@ -419,8 +418,7 @@ namespace KNmPaturBD
             try
             {
                 Object[] arrRMT = (Object[])pDataIN;
-                int resRMT = com.GenerarRMT(arrRMT);
-                return resRMT;
+                return com.GenerarRMT(arrRMT);
 
             }
             catch (FaultException excFault) { throw new COMException(excFault.Message); }
@@ -436,8 +434,7 @@ namespace KNmPaturBD
         {
             try
             {
-                Object[] arrRMT = (Object[])pDataIN;
-                com.AsignaEmpresa(arrRMT);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException excFault) { throw new COMException(excFault.Message); }
             catch (CommunicationException excComm) { throw new COMException(excComm.GetType().FullName + "  " + Message); }

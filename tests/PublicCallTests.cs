@@ -9,13 +9,13 @@ namespace KNmPaturBD.Tests
     /// <summary>
     /// One test a public call of KNmPatur, against the stand-in application server.
     /// </summary>
-    public class JobTests : IClassFixture<StandIn>, IDisposable
+    public class PublicCallTests : IClassFixture<StandIn>, IDisposable
     {
         private readonly StandIn server;
         private readonly KNmPatur patur;
         private object ownerData = "owner";
 
-        public JobTests(StandIn server)
+        public PublicCallTests(StandIn server)
         {
             this.server = server;
             patur = server.Connect();
